@@ -430,9 +430,8 @@ namespace DranoVia
                 if (invalidClip == false)
                 {
                    // Height index is flipped so a higher position maps to a lower mDv index; it is
-                   // clamped to 0..Height*positionQuality-1 before use. Note that Height/2, not
-                   // Height*positionQuality/2, is the centre term.
-                   tempHeight = (int)((float)Height * positionQuality - (int)((posHeight * invertHeightFloat - offsetCoordinates.y) / (resolutionHeight) + ((float)Height / 2)));
+                   // clamped to 0..Height*positionQuality-1 before use.
+                   tempHeight = (int)((float)Height * positionQuality - (int)((posHeight * invertHeightFloat - offsetCoordinates.y) / (resolutionHeight) + ((float)Height * positionQuality / 2)));
                     
                    if (tempHeight <= 0)
                    {
