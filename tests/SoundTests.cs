@@ -49,6 +49,11 @@ namespace DranoVia.Tests
             typeof(_3DSoundFor2DGames).GetField(field, Instance).SetValue(sound, value);
         }
 
+        private static bool InvalidClip(_3DSoundFor2DGames sound)
+        {
+            return (bool)typeof(_3DSoundFor2DGames).GetField("invalidClip", Instance).GetValue(sound);
+        }
+
         private static void Call(_3DSoundFor2DGames sound, string message, params object[] args)
         {
             typeof(_3DSoundFor2DGames).GetMethod(message, Instance).Invoke(sound, args);
@@ -99,7 +104,7 @@ namespace DranoVia.Tests
             var source = sound.GetComponent("AudioSource") as AudioSource;
             Assert.True(source.isPlaying);
             Assert.Equal(0f, source.volume);
-            Assert.False((bool)typeof(_3DSoundFor2DGames).GetField("invalidClip", Instance).GetValue(sound));
+            Assert.False(InvalidClip(sound));
         }
 
         [Theory]
@@ -109,7 +114,7 @@ namespace DranoVia.Tests
         {
             var sound = Sound(Tone(channels, frequency));
             sound.Play3D(Source(0, 0));
-            Assert.True((bool)typeof(_3DSoundFor2DGames).GetField("invalidClip", Instance).GetValue(sound));
+            Assert.True(InvalidClip(sound));
             AssertSilent(Frame(sound));
         }
 
@@ -146,14 +151,17 @@ namespace DranoVia.Tests
         [Fact]
         public void ScreenCoordinatesGoThroughTheMainCamera()
         {
+            float[] HeardOnScreen()
+            {
+                var sound = Sound(Tone(), ("screenCoordinates", 1));
+                sound.Play3D(Source(4, 0));
+                return Frame(sound);
+            }
+
             Camera camera = new GameObject().AddComponent<Camera>();
-            var sound = Sound(Tone(), ("screenCoordinates", 1));
-            sound.Play3D(Source(4, 0));
-            float[] right = Frame(sound);
+            float[] right = HeardOnScreen();
             camera.transform.position = new Vector3(8, 0, 0);
-            sound = Sound(Tone(), ("screenCoordinates", 1));
-            sound.Play3D(Source(4, 0));
-            float[] left = Frame(sound);
+            float[] left = HeardOnScreen();
             Assert.True(Rms(right, 1) > 2 * Rms(right, 0));
             Assert.True(Rms(left, 0) > 2 * Rms(left, 1));
         }
