@@ -117,6 +117,7 @@ namespace DranoVia
         
         // List.
         private List<ClipList> list;
+        private readonly object listLock = new object();    // Guards list between the main and audio threads.
         
         /// <summary>
         /// Starts the sound.
@@ -147,7 +148,10 @@ namespace DranoVia
             }
             
             // Remove desotryed game objects from list.
-            list.RemoveAll(x => x.EffectGO == null);
+            lock (listLock)
+            {
+                list.RemoveAll(x => x.EffectGO == null);
+            }
             
             // Mute switch:
             if (mute == true)
@@ -298,7 +302,8 @@ namespace DranoVia
             if (invalidClip == false)
             {
                 // The list is walked backwards by index. The audio callback runs on another thread
-                // while Update and Play3D change the list.
+                // than Update and Play3D, so the list is held locked while it is mixed.
+                lock (listLock)
                 for (int i = list.Count-1; i >= 0; i-- )  // Solution: http://answers.unity3d.com/questions/397816/no-6th-element-of-array.html
                 {
                     bool playOnce;
@@ -378,6 +383,7 @@ namespace DranoVia
             
                 // A GameObject gets one entry only; calling again just moves it and, when not
                 // looping, re-arms a single play.
+                lock (listLock)
                 if ((list.Exists(x => x.EffectGO == go) == false) && (go != null))
                 {
                     // New entries start at cursor 0 with single-shot set, so they play at least
@@ -491,7 +497,7 @@ namespace DranoVia
                          
                          // The echo is added only while the delayed read stays inside the clip.
                          // Near the end the echo is dropped rather than wrapped.
-                         if (cursor + delay + 2 + positionQuality < clip.Length)
+                         if (cursor + delay + channels * positionQuality < clip.Length)
                          {
                             tempA += clip[cursor + j + delay] * a * volume * verticalStrength;
                             tempD += clip[cursor + j + delay + 1] * d * volume * verticalStrength;

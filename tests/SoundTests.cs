@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using DranoVia;
 using UnityEngine;
 using Xunit;
@@ -183,6 +184,17 @@ namespace DranoVia.Tests
             Assert.NotEqual(Heard(Source(0, y1)), Heard(Source(0, y2)));
         }
 
+        [Fact]
+        public void EchoAtTheClipEndStaysInsideTheClipAtQualityFive()
+        {
+            var sound = Sound(Tone(frames: 4410), ("positionQuality", 5));
+            sound.Play3D(Source(0, 4.92f));
+            for (int i = 0; i < 6; i++)
+            {
+                Assert.Contains(Frame(sound), v => v != 0);
+            }
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -219,6 +231,43 @@ namespace DranoVia.Tests
             sound.Play3D(go);
             UnityEngine.Object.Destroy(go);
             AssertSilent(Frame(sound));
+        }
+
+        [Fact]
+        public void SourcesComeAndGoWhileTheAudioThreadMixes()
+        {
+            var sound = Sound(Tone());
+            Exception thrown = null;
+            bool done = false;
+            var audio = new Thread(() =>
+            {
+                try
+                {
+                    while (!Volatile.Read(ref done))
+                    {
+                        Call(sound, "OnAudioFilterRead", new float[2048], 2);
+                        Thread.Sleep(1);
+                    }
+                }
+                catch (Exception e)
+                {
+                    thrown = e;
+                }
+            });
+            audio.Start();
+            for (int i = 0; i < 20000 && Volatile.Read(ref thrown) == null; i++)
+            {
+                for (int k = 0; k < 20; k++)
+                {
+                    GameObject go = Source(k % 8 - 4, 0);
+                    sound.Play3D(go);
+                    UnityEngine.Object.Destroy(go);
+                }
+                Call(sound, "Update");
+            }
+            Volatile.Write(ref done, true);
+            audio.Join();
+            Assert.Null(thrown);
         }
     }
 }
