@@ -215,7 +215,7 @@ namespace DranoVia
             {
                // tf runs from -0.5 up to just under 0.5 across the table. With Height 40 and
                // quality 2, i=0 gives -80/160 = -0.5.
-               tf = (float)(2 * i - Height * positionQuality) / (float)(2.0 * Height * positionQuality);
+               tf = (float)(2 * i - Height * positionQuality) / (2 * Height * positionQuality);
                ourAngle = (float)(Math.PI / 4.0 - Math.Atan(tf));
                // The delay table peaks at 0.0048*freq*quality*cos(angle) minus 30. At 44100 Hz and
                // quality 2, a zero angle gives about 423 - 30 = 393 samples.
@@ -227,7 +227,7 @@ namespace DranoVia
             {
                // tf spans -0.25 to just under 0.25, so mDh stays within about ±0.97 and its sign
                // gives the pan side.
-               tf = (float)(2 * j - Width) / (float)(4 * Width);
+               tf = (float)(2 * j - Width) / (4 * Width);
                mDh[j] = (float)(4.0 * Math.Sin(Math.Atan(tf)));
             }
             
@@ -236,16 +236,16 @@ namespace DranoVia
             {
                // Screen mode spreads Screen pixels (scaled by the factor) over the grid; the
                // offset is a fraction of the screen size added to the screen centre.
-               resolutionHeight = ((float)Screen.height * screenHeightFactor) / ((float)Height * positionQuality);
-               resolutionWidth = ((float)Screen.width * screenWidthFactor) / (float)Width;
-               offsetCoordinates =  new Vector3((screenWidthOffset * (float)Screen.width + ((float)Screen.width / 2)), (screenHeightOffset * (float)Screen.height + ((float)Screen.height / 2)), 0);
+               resolutionHeight = (Screen.height * screenHeightFactor) / (Height * positionQuality);
+               resolutionWidth = (Screen.width * screenWidthFactor) / Width;
+               offsetCoordinates =  new Vector3((screenWidthOffset * Screen.width + ((float)Screen.width / 2)), (screenHeightOffset * Screen.height + ((float)Screen.height / 2)), 0);
             }
             else
             {
                // World mode divides the world extent evenly over the grid cells; the offsets are
                // used as world units directly.
-               resolutionHeight = (worldHeight / ((float)Height * positionQuality));
-               resolutionWidth = (worldWidth / ((float)Width * 1));
+               resolutionHeight = (worldHeight / (Height * positionQuality));
+               resolutionWidth = (worldWidth / Width);
                offsetCoordinates = new Vector3(worldWidthOffset, worldHeightOffset, 0);
             }
             
@@ -444,7 +444,7 @@ namespace DranoVia
                       tempHeight = 0;
                    }
                    
-                   if (tempHeight >= (float)(Height * positionQuality))
+                   if (tempHeight >= Height * positionQuality)
                    {
                         tempHeight = ((Height * positionQuality) - 1);
                    }
@@ -453,7 +453,7 @@ namespace DranoVia
                    // the delay on a left-sample boundary so that +1 still reads the right channel.
                    delay = (int)(mDv[tempHeight]);
                    
-                   delay = (int)delay / 5;
+                   delay /= 5;
                    delay -= delay % 2;
                    
                    // Width index centres the source at Width/2 and is clamped to 0..Width-1. With
