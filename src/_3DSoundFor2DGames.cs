@@ -425,9 +425,9 @@ namespace DranoVia
         private void AddClipToBuffer(float[] data, int channels, float[] clip, ref int cursor, float posWidth, float posHeight, 
             float volume, ref bool singleShot, ref bool eof)
         {
-            int tempHeight, tempWidth, delay;
+            int heightIndex, widthIndex, delay;
             
-            float strength, a = 0.0f, d = 0.0f, tempA = 0.0f, tempD = 0.0f;
+            float strength, leftGain = 0.0f, rightGain = 0.0f, leftSample = 0.0f, rightSample = 0.0f;
             
             // Don't loop through this function if clip reached EOF or if invalid clip. 
             if ((eof == false) || (singleShot == true))
@@ -437,48 +437,48 @@ namespace DranoVia
                 {
                    // Height index is flipped so a higher position maps to a lower mDv index; it is
                    // clamped to 0..Height*positionQuality-1 before use.
-                   tempHeight = (int)((float)Height * positionQuality - (int)((posHeight * invertHeightFloat - offsetCoordinates.y) / (resolutionHeight) + ((float)Height * positionQuality / 2)));
+                   heightIndex = (int)((float)Height * positionQuality - (int)((posHeight * invertHeightFloat - offsetCoordinates.y) / (resolutionHeight) + ((float)Height * positionQuality / 2)));
                     
-                   if (tempHeight <= 0)
+                   if (heightIndex <= 0)
                    {
-                      tempHeight = 0;
+                      heightIndex = 0;
                    }
                    
-                   if (tempHeight >= Height * positionQuality)
+                   if (heightIndex >= Height * positionQuality)
                    {
-                        tempHeight = ((Height * positionQuality) - 1);
+                        heightIndex = ((Height * positionQuality) - 1);
                    }
                    
                    // Echo offset in samples; dividing by 5 and then rounding down to even keeps
                    // the delay on a left-sample boundary so that +1 still reads the right channel.
-                   delay = (int)(mDv[tempHeight]);
+                   delay = (int)(mDv[heightIndex]);
                    
                    delay /= 5;
                    delay -= delay % 2;
                    
                    // Width index centres the source at Width/2 and is clamped to 0..Width-1. With
                    // Width 40, a source at the offset maps to index 20.
-                   tempWidth = (int)((posWidth * invertWidthFloat - offsetCoordinates.x)  / (resolutionWidth) + ((float)Width / 2));
+                   widthIndex = (int)((posWidth * invertWidthFloat - offsetCoordinates.x)  / (resolutionWidth) + ((float)Width / 2));
                     
-                   if (tempWidth <= 0) tempWidth = 0;
-                   if (tempWidth >= Width) tempWidth = (Width - 1);
+                   if (widthIndex <= 0) widthIndex = 0;
+                   if (widthIndex >= Width) widthIndex = (Width - 1);
                    
                    // Pan strength comes from the sine of a quarter turn scaled by |mDh|. When
                    // horizontalStrength is 1 and |mDh| is 1, the quieter side drops to 0.
-                   strength = 1 - horizontalStrength * (float)Math.Sin((1.5708f * Math.Abs(mDh[tempWidth])));
+                   strength = 1 - horizontalStrength * (float)Math.Sin((1.5708f * Math.Abs(mDh[widthIndex])));
                    
-                   // A non-negative mDh attenuates the left output (a) and a negative one
-                   // attenuates the right (d); the other side stays at full level.
-                   if (mDh[tempWidth] >= 0)
+                   // A non-negative mDh attenuates the left output and a negative one attenuates
+                   // the right; the other side stays at full level.
+                   if (mDh[widthIndex] >= 0)
                    {
-                      a = strength;
-                      d = 1;
+                      leftGain = strength;
+                      rightGain = 1;
                    }
                    
-                   if (mDh[tempWidth] < 0)
+                   if (mDh[widthIndex] < 0)
                    {
-                      d = strength;
-                      a = 1;
+                      rightGain = strength;
+                      leftGain = 1;
                    }
                    
                    volume *= overallVolume;
@@ -492,29 +492,29 @@ namespace DranoVia
                       // the cursor advances positionQuality frames per output frame.
                       for (int j = 0; j < positionQuality * channels; j+=channels)
                       {
-                         tempA += clip[cursor + j] * a * volume;
-                         tempD += clip[cursor + j + 1] * d * volume;
+                         leftSample += clip[cursor + j] * leftGain * volume;
+                         rightSample += clip[cursor + j + 1] * rightGain * volume;
                          
                          // The echo is added only while the delayed read stays inside the clip.
                          // Near the end the echo is dropped rather than wrapped.
                          if (cursor + delay + channels * positionQuality < clip.Length)
                          {
-                            tempA += clip[cursor + j + delay] * a * volume * verticalStrength;
-                            tempD += clip[cursor + j + delay + 1] * d * volume * verticalStrength;
+                            leftSample += clip[cursor + j + delay] * leftGain * volume * verticalStrength;
+                            rightSample += clip[cursor + j + delay + 1] * rightGain * volume * verticalStrength;
                          }
                       }          
                       
                       // Dividing by positionQuality undoes the summing of the duplicated frames.
-                      tempA /= positionQuality;
-                      tempD /= positionQuality;
+                      leftSample /= positionQuality;
+                      rightSample /= positionQuality;
                     
                       // Samples are added to data, not assigned, so several sources and the
                       // AudioSource output mix together. data[i + 1] assumes at least two output
                       // channels.
-                      data[i] += tempA;
-                      data[i + 1] += tempD;
-                      tempA = 0;
-                      tempD = 0;
+                      data[i] += leftSample;
+                      data[i + 1] += rightSample;
+                      leftSample = 0;
+                      rightSample = 0;
                       cursor += channels * (positionQuality); 
                       
                     // At the end of the clip the cursor wraps to 0. It sets EOF only when loop is
