@@ -129,7 +129,7 @@ namespace DranoVia
         
         void Update()
         {
-                     if (invertHeight == true)
+            if (invertHeight == true)
             {
                 invertHeightFloat = -1;
             }
